@@ -1,0 +1,40 @@
+using System.Collections.Generic;
+
+namespace Ralvalin.Picturethrill
+{
+    internal class BingImageProvider : IImageProvider
+    {
+        private List<string> imageUrls = new List<string>();
+        private static List<string> bingUrls = new List<string>() { @"http://www.bing.com" };
+
+        public BingImageProvider()
+        {
+        }
+
+        public IList<string> ImageUrls
+        {
+            get
+            {
+                if (imageUrls.Count == 0)
+                {
+                    foreach (var bingUrl in bingUrls)
+                    {
+                        imageUrls.Add(HtmlUtilities.GetImageUrl(bingUrl, new System.Text.RegularExpressions.Regex(@"g_img\=\{url\:\'([^\']+)\'")));
+                    }
+                }
+
+                return imageUrls;
+            }
+        }
+
+        public string Name
+        {
+            get { return "Bing"; }
+        }
+
+        public string SiteName
+        {
+            get { return bingUrls[0]; }
+        }
+    }
+}

@@ -1,0 +1,45 @@
+/*
+ * Supplies a single picture URL for the Nature source, found in the site's page by a pattern.
+ */
+using System.Collections.Generic;
+using System.Text.RegularExpressions;
+
+namespace Ralvalin.Picturethrill
+
+{
+    /// <summary>
+    /// Gets the every day picture from nature (http://www.naturepicoftheday.com/)
+    /// </summary>
+    class NatureImageProvider : IImageProvider
+    {
+        static string siteUrl = "http://www.naturepicoftheday.com";
+
+        List<string> imageUrls = new List<string>();
+
+        public IList<string> ImageUrls
+        {
+            get
+            {
+                // Looked up only once and then reused. The regex captures the href of a link whose
+                // text is (full). Whatever the lookup returns is stored, so it is not retried on
+                // later reads.
+                if (imageUrls.Count == 0)
+                {
+                    imageUrls.Add(HtmlUtilities.GetImageUrl(siteUrl, new Regex(@"\<a href\=([^\>]+)\>\(full\)\<\/a\>")));
+                }
+
+                return imageUrls;
+            }
+        }
+
+        public string Name
+        {
+            get { return "Nature"; }
+        }
+
+        public string SiteName
+        {
+            get { return siteUrl; }
+        }
+    }
+}

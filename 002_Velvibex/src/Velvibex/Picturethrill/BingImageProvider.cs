@@ -1,0 +1,39 @@
+namespace Velvibex.Picturethrill
+{
+    using System.Collections.Generic;
+    using System.Text.RegularExpressions;
+
+    class BingImageProvider : IImageProvider
+    {
+        static List<string> bingUrls = new List<string>(new string[] { @"http://www.bing.com" });
+
+        private List<string> imageUrls = new List<string>();
+
+        public BingImageProvider()
+        {
+        }
+
+        public System.Collections.Generic.IList<string> ImageUrls
+        {
+            get
+            {
+                if (imageUrls.Count == 0)
+                {
+                    foreach (string url in bingUrls) { imageUrls.Add(HtmlUtilities.GetImageUrl(url, new Regex(@"g_img\=\{url\:\'([^\']+)\'"))); }
+                }
+
+                return imageUrls;
+            }
+        }
+
+        public string Name
+        {
+            get { return @"Bing"; }
+        }
+
+        public string SiteName
+        {
+            get { return bingUrls[0]; }
+        }
+    }
+}
