@@ -32,6 +32,7 @@ namespace Ralvalin.Picofday
             InitializeComponent();
             
             advancedWindow = new AdvancedWindow();
+            advancedWindow.browseButton.Click += OnBrowseButton_Click;
 
             imageProviders.Add(new BingImageProvider());
             imageProviders.Add(new NasaImageProvider());
@@ -320,6 +321,15 @@ namespace Ralvalin.Picofday
                 }
             }
             settings.Save();
+            var scheduledTask = new ScheduledTask(Picofday);
+            if (settings.DownloadDaily)
+            {
+                scheduledTask.CreateTask();
+            }
+            else if (scheduledTask.TaskExists)
+            {
+                scheduledTask.DeleteTask();
+            }
             base.OnClosing(e);
         }
 

@@ -6,6 +6,7 @@ namespace Velvibex.Picturethrill
 {
 	using System;
 	using System.Collections.Generic;
+	using CommandLineArgumentFlag = Ralvalin.Picturethrill.CommandLineArgumentFlag;
 
 	public class CommandLineArgumentParser
 	{

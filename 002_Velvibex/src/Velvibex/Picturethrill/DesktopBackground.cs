@@ -114,7 +114,7 @@ namespace Velvibex.Picturethrill
                     }
 
                     //Set *.bmp as wallpaper
-                    NativeMethods.SystemParametersInfo(NativeMethods.SPI_SETDESKWALLPAPER, 0, bmpFileName, NativeMethods.SPIF_UPDATEINIFILE | NativeMethods.SPIF_SENDCHANGE);
+                    NativeMethods.SystemParametersInfo(NativeMethods.SPI_SETDESKWALLPAPER, 0, bmpFileName, NativeMethods.SPIF_UPDATEINIFILE | NativeMethods.SPIF_SENDWININICHANGE);
                     Log.Comment(@"Bmp Applied to Desktop: " + bmpFileName);
                 }
                 catch (Exception e) { Log.Comment(e.ToString()); } // Ignore any error

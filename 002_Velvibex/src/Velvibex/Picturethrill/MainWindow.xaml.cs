@@ -12,6 +12,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Velvibex.Picturethrill.OM;
 using Microsoft.Win32;
+using CommandLineArgumentFlag = Ralvalin.Picturethrill.CommandLineArgumentFlag;
 
 namespace Velvibex.Picturethrill
 {

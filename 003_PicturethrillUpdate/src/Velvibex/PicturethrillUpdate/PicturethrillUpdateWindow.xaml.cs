@@ -12,6 +12,7 @@ namespace Velvibex.PicturethrillUpdate
     using System.Threading;
     using System.Windows;
     using Velvibex.Picturethrill;
+    using CommandLineArgumentFlag = Ralvalin.Picturethrill.CommandLineArgumentFlag;
 
     #endregion Using Directives
 

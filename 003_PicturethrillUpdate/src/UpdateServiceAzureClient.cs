@@ -1,0 +1,24 @@
+/*
+ * WCF client of IUpdateServiceAzure, in the form of Picturethrill's ErrorReportingServiceClient, with the
+ * members PicturethrillUpdateWindow calls. The default constructor reads the IUpdateServiceAzure endpoint
+ * from the exe's config.
+ */
+[System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+[System.Diagnostics.DebuggerStepThroughAttribute()]
+public class UpdateServiceAzureClient : System.ServiceModel.ClientBase<IUpdateServiceAzure>
+{
+	
+	public UpdateServiceAzureClient()
+	{
+	}
+	
+	public System.Version GetLatestVersion()
+	{
+		return base.Channel.GetLatestVersion();
+	}
+	
+	public string GetSetupUrl(System.Version version)
+	{
+		return base.Channel.GetSetupUrl(version);
+	}
+}
