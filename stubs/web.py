@@ -50,7 +50,7 @@ def read_setups(folder):
     if not os.path.isfile(path):
         return []
     with open(path, encoding="utf-8") as f:
-        return [(parse_version(line.split()[0]), line.split()[1]) for line in f if line.strip()]
+        return [(parse_version(version), url) for version, url in (line.split() for line in f if line.strip())]
 
 
 class Handler(BaseHTTPRequestHandler):

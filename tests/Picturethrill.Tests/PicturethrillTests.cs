@@ -18,9 +18,14 @@ namespace Picturethrill.Tests
 
         // Picturethrill's internal classes are reached through reflection: Mono aborts when it reads
         // the exe's friend assemblies, since its ThemeInfo attribute needs WPF.
+        static object New(string name)
+        {
+            return Activator.CreateInstance(typeof(Settings).Assembly.GetType("Velvibex.Picturethrill." + name), true);
+        }
+
         static IImageProvider Provider(string name)
         {
-            return (IImageProvider)Activator.CreateInstance(typeof(IImageProvider).Assembly.GetType("Velvibex.Picturethrill." + name), true);
+            return (IImageProvider)New(name);
         }
 
         static object Call(object target, string method, params object[] args)
@@ -87,14 +92,14 @@ namespace Picturethrill.Tests
         {
             var preview = Path.Combine(Settings.WallpaperPreviewsPath, "Nature_lake.jpg");
             File.WriteAllText(preview, "lake");
-            var cache = Activator.CreateInstance(typeof(Settings).Assembly.GetType("Velvibex.Picturethrill.CacheServiceWrapper"), true);
+            var cache = New("CacheServiceWrapper");
             Call(cache, "Load");
             Call(cache, "Cache", "Nature", preview);
             Call(cache, "Save");
             var stray = Path.Combine(Settings.WallpaperCachePath, "Bing_old.jpg");
             File.WriteAllText(stray, "old");
 
-            var nextRun = Activator.CreateInstance(cache.GetType(), true);
+            var nextRun = New("CacheServiceWrapper");
             Call(nextRun, "Load");
             var cached = (string)Call(nextRun, "GetCached", "Nature");
             Assert.Equal(Path.Combine(Settings.WallpaperCachePath, "Nature_lake.jpg"), cached);

@@ -7,6 +7,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
 using Microsoft.Win32;
@@ -27,9 +28,8 @@ namespace Picturethrill.Tests
         {
             // Mono's WCF finds a contract named in the config by scanning the loaded assemblies, and
             // stops at the WPF types that can't load here: name the assemblies that hold them.
-            AppDomain.CurrentDomain.TypeResolve += (sender, e) =>
-                typeof(ErrorReportingServiceClient).Assembly.GetType(e.Name) != null ? typeof(ErrorReportingServiceClient).Assembly
-                : typeof(UpdateServiceClient).Assembly.GetType(e.Name) != null ? typeof(UpdateServiceClient).Assembly : null;
+            var contractAssemblies = new[] { typeof(ErrorReportingServiceClient).Assembly, typeof(UpdateServiceClient).Assembly };
+            AppDomain.CurrentDomain.TypeResolve += (sender, e) => contractAssemblies.FirstOrDefault(a => a.GetType(e.Name) != null);
         }
 
         // A new picture to set as the wallpaper, with the style an earlier test wrote cleared.
