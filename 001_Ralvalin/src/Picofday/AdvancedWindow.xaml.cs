@@ -1,7 +1,8 @@
 /*
  * Advanced options of the Picofday window: the picture folder, running daily and setting the
- * desktop background. OK only hides the window, so MainWindow can show it again and closes it
- * itself. MainWindow attaches its own handler to the Browse button.
+ * desktop background. OK and the title bar's close only hide the window, so MainWindow can show
+ * it again; MainWindow's own Close, made while the window is hidden, closes it. MainWindow
+ * attaches its own handler to the Browse button.
  */
 using System.Windows;
 
@@ -29,6 +30,16 @@ namespace Ralvalin.Picofday
         private void OnOkButton_Click(object sender, RoutedEventArgs eventArgs)
         {
             this.Hide();
+        }
+
+        protected override void OnClosing(System.ComponentModel.CancelEventArgs eventArgs)
+        {
+            if (this.IsVisible)
+            {
+                eventArgs.Cancel = true;
+                this.Hide();
+            }
+            base.OnClosing(eventArgs);
         }
     }
 }
