@@ -18,7 +18,7 @@ namespace Picturethrill.Tests
             using (var web = new Web())
             {
                 web.Put("http://www.bing.com/index.html", "var g_img={url:'/az/a.jpg'};");
-                web.Put("http://www.bing.co.jp/index.html", "var g_img={url:'/az/b.jpg'};");
+                web.Put("http://www.bing.co.jp/index.html", "var g_img={url:'/az/b.jpg?w=1920'};");
                 web.Put("http://apod.nasa.gov/apod/index.html", "<a href=\"image/c.jpg\">");
                 web.Put("http://www.bing.com/az/a.jpg", new byte[] { 1 });
                 web.Put("http://www.bing.co.jp/az/b.jpg", new byte[] { 2 });
@@ -31,8 +31,9 @@ namespace Picturethrill.Tests
                     console.WaitForExit();
                 }
 
-                var saved = Directory.GetFiles(directory).Select(f => Path.GetFileName(f).Split('_')[0] + File.ReadAllBytes(f).Single());
-                Assert.Equal(new[] { "Bing1", "Bing2", "Nasa3" }, saved.OrderBy(s => s));
+                // The extension is the address's, without its query.
+                var saved = Directory.GetFiles(directory).Select(f => Path.GetFileName(f).Split('_')[0] + File.ReadAllBytes(f).Single() + Path.GetExtension(f));
+                Assert.Equal(new[] { "Bing1.jpg", "Bing2.jpg", "Nasa3.jpg" }, saved.OrderBy(s => s));
             }
         }
 

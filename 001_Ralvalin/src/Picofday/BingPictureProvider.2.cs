@@ -14,7 +14,7 @@ namespace Ralvalin.Picofday
                 if (!string.IsNullOrEmpty(imageUrl))
                 {
                     var fileName = string.Empty;
-                    var extension = Path.GetExtension(imageUrl);
+                    var extension = Path.GetExtension(imageUrl.Split('?')[0]);
                     string baseName;
                     do
                     {

@@ -18,7 +18,7 @@ namespace Ralvalin.PicOfDay
                 if (!string.IsNullOrEmpty(imageUrl))
                 {
                     string value = string.Empty;
-                    string extension = Path.GetExtension(imageUrl);
+                    string extension = Path.GetExtension(imageUrl.Split('?')[0]);
                     do
                     {
                         var filename = Path.GetFileNameWithoutExtension(Path.GetRandomFileName());

@@ -44,6 +44,7 @@ namespace Ralvalin.Picofday
                     key.SetValue(@"TileWallpaper", "1");
                     break;
             }
+            key.Close();
 
             var tempDir = Path.Combine(Path.GetTempPath(), "Picofday", "Wallpapers");
             if (!Directory.Exists(tempDir))
@@ -52,8 +53,10 @@ namespace Ralvalin.Picofday
             }
 
             var tempFile = Path.Combine(tempDir, Path.GetFileName(fileName)) + ".bmp";
-            var image = System.Drawing.Image.FromFile(fileName);
-            image.Save(tempFile, ImageFormat.Bmp);
+            using (var image = System.Drawing.Image.FromFile(fileName))
+            {
+                image.Save(tempFile, ImageFormat.Bmp);
+            }
 
             SystemParametersInfo(SPI_SETDESKWALLPAPER, 0, tempFile, SPIF_UPDATEINIFILE | SPIF_SENDWININICHANGE);
         }

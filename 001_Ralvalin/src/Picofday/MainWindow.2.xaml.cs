@@ -32,6 +32,7 @@ namespace Ralvalin.PicOfDay
         /// called in the constructor and in OnClosing.
         /// </summary>
         private Settings settings = new Settings();
+        private bool quiet;
         void Window_Loaded(object sender, RoutedEventArgs e)
         {
         }
@@ -130,7 +131,6 @@ namespace Ralvalin.PicOfDay
             {
                 String[] args = (String[])(Application.Current.Properties["Args"]);
                 String directoryName = string.Empty;
-                bool quiet = false;
                 bool help = false;
 
                 // Example: the arguments "-d", "C:\Pics", "-q" set directoryName and then quiet. A
@@ -174,13 +174,12 @@ namespace Ralvalin.PicOfDay
                     this.directoryTextbox.Text = directoryName;
                 }
 
-                // Quiet mode starts the download and then closes the window. DownloadImages
-                // returns as soon as its thread starts, and closing also runs OnClosing, which
-                // saves settings.
+                // Quiet mode starts the download, and the worker closes the window once it has
+                // read the rows and saved the pictures. Closing also runs OnClosing, which saves
+                // settings.
                 if (quiet)
                 {
                     DownloadImages();
-                    this.Close();
                 }
 
                 this.ShowActivated = true;
@@ -233,10 +232,15 @@ namespace Ralvalin.PicOfDay
 
                     // Back on the UI thread, this clears the status and re-enables Download
                     // whether saving succeeded or threw, because the catch above does not rethrow.
+                    // In quiet mode it then closes the window.
                     this.Dispatcher.Invoke(new ThreadStart(() =>
                     {
                         statusLabel.Content = string.Empty;
                         downloadButton.IsEnabled = true;
+                        if (quiet)
+                        {
+                            this.Close();
+                        }
                     }), null);
                 });
             thread.Start();
@@ -294,7 +298,7 @@ namespace Ralvalin.PicOfDay
                         }
 
                         string path = string.Empty;
-                        string ext = Path.GetExtension(imageUrl);
+                        string ext = Path.GetExtension(imageUrl.Split('?')[0]);
                         if (string.IsNullOrEmpty(ext))
                         {
                             ext = ".jpg";
@@ -337,13 +341,20 @@ namespace Ralvalin.PicOfDay
         private void OnViewButton_Click(object sender, RoutedEventArgs e)
         {
             // The folder is created first so Process.Start can open it in the shell even before
-            // anything has been downloaded.
-            if (!Directory.Exists(directoryTextbox.Text))
+            // anything has been downloaded. An empty or invalid path is reported, not thrown.
+            try
             {
-                Directory.CreateDirectory(directoryTextbox.Text);
-            }
+                if (!Directory.Exists(directoryTextbox.Text))
+                {
+                    Directory.CreateDirectory(directoryTextbox.Text);
+                }
 
-            Process.Start(directoryTextbox.Text);
+                Process.Start(directoryTextbox.Text);
+            }
+            catch (Exception exc)
+            {
+                MessageBox.Show(exc.ToString());
+            }
         }
 
         protected override void OnClosing(System.ComponentModel.CancelEventArgs e)

@@ -91,6 +91,7 @@ namespace Ralvalin.Picofday
                 Loaded += new RoutedEventHandler(MainContainer_Loaded);
 
                 backgroundDownloadThread = new Thread(new ThreadStart(DownloadBackground));
+                backgroundDownloadThread.IsBackground = true;
                 backgroundDownloadThread.Start();
 
                 viewButton.IsEnabled = false;
@@ -217,7 +218,7 @@ namespace Ralvalin.Picofday
             }
 
             string outputFilePath = string.Empty;
-            var extension = Path.GetExtension(imageUrl);
+            var extension = Path.GetExtension(imageUrl.Split('?')[0]);
             if (string.IsNullOrEmpty(extension))
             {
                 extension = ".jpg";
@@ -295,7 +296,14 @@ namespace Ralvalin.Picofday
             {
                 string url;
                 url = imageProvider.ImageUrls[0];
-                string filePath = SavePicture(Path.Combine(Path.GetTempPath(), "Picofday"), imageProvider.Name, url);
+                string filePath = string.Empty;
+                try
+                {
+                    filePath = SavePicture(Path.Combine(Path.GetTempPath(), "Picofday"), imageProvider.Name, url);
+                }
+                catch (Exception)
+                {
+                }
 
                 if (!string.IsNullOrEmpty(filePath))
                 {
@@ -342,6 +350,11 @@ namespace Ralvalin.Picofday
         {
             viewButton.IsEnabled = false;
             selectedImagePath = string.Empty;
+
+            foreach (ImagePreviewControl removed in e.RemovedItems)
+            {
+                removed.NotifyUpdated -= imagePreviewControl_NotifyUpdated;
+            }
 
             if (e.AddedItems.Count > 0)
             {

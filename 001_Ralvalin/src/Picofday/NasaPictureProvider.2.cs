@@ -14,7 +14,7 @@ namespace Ralvalin.Picofday
                 return;
             }
             var fileName = string.Empty;
-            var extension = Path.GetExtension(url);
+            var extension = Path.GetExtension(url.Split('?')[0]);
             string baseName;
             do 
             {

@@ -17,7 +17,7 @@ namespace Ralvalin.PicOfDay
                 return;
 
             string value = string.Empty;
-            string extension = Path.GetExtension(imageUrl);
+            string extension = Path.GetExtension(imageUrl.Split('?')[0]);
             do
             {
                 var filename = Path.GetFileNameWithoutExtension(Path.GetRandomFileName());

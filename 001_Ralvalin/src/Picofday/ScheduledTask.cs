@@ -35,7 +35,7 @@ namespace Ralvalin.Picofday
             // enum text "DAILY".
             string arguments = "/create /F /ST 03:30 /SC " +
                                 timePeriod + " /TN " + QuotedTaskName
-                                + " /TR \"\\\"" + executableName + "\\\"" + "-q\"";
+                                + " /TR \"\\\"" + executableName + "\\\"" + " -q\"";
             using (var p = new System.Diagnostics.Process())
             {
                 p.StartInfo.FileName = "schtasks";
