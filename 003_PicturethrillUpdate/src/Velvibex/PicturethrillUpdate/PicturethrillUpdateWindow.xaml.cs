@@ -154,7 +154,7 @@ namespace Velvibex.PicturethrillUpdate
             Log.Comment(string.Format("Copy '{0}' to '{1}'", picturethrillUpdateConfigPath, picturethrillUpdateConfigTempLocation));
             File.Copy(picturethrillUpdateConfigPath, picturethrillUpdateConfigTempLocation, true);
 
-            string updateArgs = "-r";
+            string updateArgs = "-r -w " + this.updateWaitTime;
             if (!string.IsNullOrEmpty(this.providedUrl))
             {
                 updateArgs += " -url " + this.providedUrl;
