@@ -84,12 +84,19 @@ namespace Ralvalin.Picturethrill
 
     private void OnViewFolderButton_Click(object sender, RoutedEventArgs eventArgs)
     {
-      if (!Directory.Exists(imageDirectoryTextBox.Text))
+      try
       {
-        Directory.CreateDirectory(imageDirectoryTextBox.Text);
-      }
+        if (!Directory.Exists(imageDirectoryTextBox.Text))
+        {
+          Directory.CreateDirectory(imageDirectoryTextBox.Text);
+        }
 
-      Process.Start(imageDirectoryTextBox.Text);
+        Process.Start(imageDirectoryTextBox.Text);
+      }
+      catch (System.Exception exception)
+      {
+        Log.Comment(exception.ToString());
+      }
     }
   }
 }

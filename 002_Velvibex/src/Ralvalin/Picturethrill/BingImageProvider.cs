@@ -15,12 +15,15 @@ namespace Ralvalin.Picturethrill
         {
             get
             {
-                if (imageUrls.Count == 0)
+                if (imageUrls.Count == 0 || string.IsNullOrEmpty(imageUrls[0]))
                 {
+                    var urls = new List<string>();
                     foreach (var bingUrl in bingUrls)
                     {
-                        imageUrls.Add(HtmlUtilities.GetImageUrl(bingUrl, new System.Text.RegularExpressions.Regex(@"g_img\=\{url\:\'([^\']+)\'")));
+                        urls.Add(HtmlUtilities.GetImageUrl(bingUrl, new System.Text.RegularExpressions.Regex(@"g_img\=\{url\:\'([^\']+)\'")));
                     }
+
+                    imageUrls = urls;
                 }
 
                 return imageUrls;

@@ -65,8 +65,10 @@ namespace Ralvalin.Picturethrill
             {
                 try
                 {
-                    var image = Image.FromFile(fileName);
-                    image.Save(bmpFileName, System.Drawing.Imaging.ImageFormat.Bmp);
+                    using (var image = Image.FromFile(fileName))
+                    {
+                        image.Save(bmpFileName, System.Drawing.Imaging.ImageFormat.Bmp);
+                    }
 
                     NativeMethods.SystemParametersInfo(NativeMethods.SPI_SETDESKWALLPAPER, 0, bmpFileName, NativeMethods.SPIF_SENDWININICHANGE | NativeMethods.SPIF_UPDATEINIFILE);
                 }

@@ -16,10 +16,10 @@ namespace Ralvalin.Picturethrill
         {
             get
             {
-                if (imageUrls.Count == 0)
+                if (imageUrls.Count == 0 || string.IsNullOrEmpty(imageUrls[0]))
                 {
                     var imageUrl = HtmlUtilities.GetImageUrl(epodUrl, new System.Text.RegularExpressions.Regex(@"\<a .*href\=\""(http\:\/\/epod\.usra\.edu\/\.\w\/[^\""]+)\"""));
-                    imageUrls.Add(imageUrl);
+                    imageUrls = new List<string> { imageUrl };
                 }
 
                 return imageUrls;

@@ -15,7 +15,7 @@ namespace Ralvalin.Picturethrill
             var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_Process WHERE ProcessId=" + processId);
             foreach (ManagementObject @object in searcher.Get())
             {
-                return @object["CommandLine"].ToString();
+                return (string)@object["CommandLine"] ?? string.Empty;
             }
 
             return string.Empty;

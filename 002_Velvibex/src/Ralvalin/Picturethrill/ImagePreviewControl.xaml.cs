@@ -70,8 +70,12 @@ namespace Ralvalin.Picturethrill
                     try
                     {
                         var imageStream = new MemoryStream();
-                        var originalImage = new System.Drawing.Bitmap(imagePath);
-                        originalImage.Save(imageStream, System.Drawing.Imaging.ImageFormat.Png);
+                        using (var originalImage = new System.Drawing.Bitmap(imagePath))
+                        {
+                            originalImage.Save(imageStream, System.Drawing.Imaging.ImageFormat.Png);
+                        }
+
+                        imageStream.Position = 0;
 
                         var bitmapImage = new BitmapImage();
                         bitmapImage.BeginInit();

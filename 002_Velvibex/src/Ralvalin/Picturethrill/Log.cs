@@ -43,16 +43,16 @@ namespace Ralvalin.Picturethrill
             {
                 try
                 {
+                    FileInfo fileInfo = new FileInfo(filePath);
+
+                    if (fileInfo.Exists && fileInfo.Length > MaxFileSize)
+                    {
+                        File.Copy(filePath, filePathPrevious, true);
+                        File.Delete(filePath);
+                    }
+
                     using (StreamWriter writer = new StreamWriter(filePath, true))
                     {
-                        FileInfo fileInfo = new FileInfo(filePath);
-
-                        if (fileInfo.Exists && fileInfo.Length > MaxFileSize)
-                        {
-                            File.Copy(filePath, filePathPrevious);
-                            File.Delete(filePath);
-                        }
-
                         // Each line holds local time, the managed thread id, then the message.
                         writer.WriteLine(DateTime.Now + " " + Thread.CurrentThread.ManagedThreadId + " " + message);
                     }

@@ -251,6 +251,7 @@ namespace Ralvalin.Picturethrill
           else
           {
             Log.Comment("Network connection unavailable. Network connection timeout exceeded after 2 minutes. Stop execution.");
+            this.Close();
             return;
           }
         }
@@ -479,7 +480,7 @@ namespace Ralvalin.Picturethrill
 
       string destinationFileName = string.Empty;
 
-      string fileExtension = Path.GetExtension(imageUrl);
+      string fileExtension = Path.GetExtension(imageUrl.Split('?')[0]);
 
       if(string.IsNullOrEmpty(fileExtension))
       {

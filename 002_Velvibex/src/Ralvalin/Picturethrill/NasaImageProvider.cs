@@ -16,9 +16,9 @@ namespace Ralvalin.Picturethrill
         {
             get
             {
-                if (imageUrls.Count == 0)
+                if (imageUrls.Count == 0 || string.IsNullOrEmpty(imageUrls[0]))
                 {
-                    imageUrls.Add(HtmlUtilities.GetImageUrl(nasaUrl, new System.Text.RegularExpressions.Regex(@"\<a href\=\""(image[^\""]+)\""")));
+                    imageUrls = new List<string> { HtmlUtilities.GetImageUrl(nasaUrl, new System.Text.RegularExpressions.Regex(@"\<a href\=\""(image[^\""]+)\""")) };
                 }
 
                 return imageUrls;

@@ -16,7 +16,7 @@ namespace Ralvalin.Picturethrill
         {
             get
             {
-                if (imageUrls.Count == 0)
+                if (imageUrls.Count == 0 || string.IsNullOrEmpty(imageUrls[0]))
                 {
                     var imageUrl = HtmlUtilities.GetImageUrl(NationalGeographicUrl, new System.Text.RegularExpressions.Regex(@"<div class=\""download_link\""\>\<a href=\""([^\""]+)"));
                     if (string.IsNullOrEmpty(imageUrl))
@@ -24,7 +24,7 @@ namespace Ralvalin.Picturethrill
                         imageUrl = HtmlUtilities.GetImageUrl(NationalGeographicUrl, new System.Text.RegularExpressions.Regex(@"\<div class\=\""primary_photo""[^\<]+\<[^\<]+\<img src=\""([^\""]+)"));
                     }
 
-                    imageUrls.Add(imageUrl);
+                    imageUrls = new List<string> { imageUrl };
                 }
 
                 return imageUrls;

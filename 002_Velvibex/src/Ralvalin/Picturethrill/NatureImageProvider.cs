@@ -20,12 +20,11 @@ namespace Ralvalin.Picturethrill
         {
             get
             {
-                // Looked up only once and then reused. The regex captures the href of a link whose
-                // text is (full). Whatever the lookup returns is stored, so it is not retried on
-                // later reads.
-                if (imageUrls.Count == 0)
+                // Looked up once and then reused. The regex captures the href of a link whose text
+                // is (full). A lookup that found no address is retried on the next read.
+                if (imageUrls.Count == 0 || string.IsNullOrEmpty(imageUrls[0]))
                 {
-                    imageUrls.Add(HtmlUtilities.GetImageUrl(siteUrl, new Regex(@"\<a href\=([^\>]+)\>\(full\)\<\/a\>")));
+                    imageUrls = new List<string> { HtmlUtilities.GetImageUrl(siteUrl, new Regex(@"\<a href\=([^\>]+)\>\(full\)\<\/a\>")) };
                 }
 
                 return imageUrls;

@@ -47,7 +47,7 @@ namespace Ralvalin.Picturethrill
                     recreateArgs = " -nor -ra \"" + match.Groups[1].Value + "\"";
                 }
 
-                Process.Start(fileName, "-r " + Assembly.GetEntryAssembly().Location + recreateArgs);
+                Process.Start(fileName, "-r \"" + Assembly.GetEntryAssembly().Location + "\"" + recreateArgs);
                 return true;
             }
             catch (Exception e)
