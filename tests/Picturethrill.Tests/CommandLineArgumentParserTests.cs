@@ -29,6 +29,11 @@ namespace Picturethrill.Tests
             Assert.False(install);
             Assert.False(help);
 
+            // A data flag with nothing after it is passed over.
+            CommandLineArgumentParser.Parse(new[] { "-i", "-d" }, flags);
+            Assert.True(install);
+            Assert.Equal("-n", directory);
+
             bool runUpdate = false;
             int updateWaitTime = 120000;
             string providedUrl = null;

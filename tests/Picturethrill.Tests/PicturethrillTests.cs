@@ -20,7 +20,7 @@ namespace Picturethrill.Tests
         // the exe's friend assemblies, since its ThemeInfo attribute needs WPF.
         static object New(string name)
         {
-            return Activator.CreateInstance(typeof(Settings).Assembly.GetType("Velvibex.Picturethrill." + name), true);
+            return Activator.CreateInstance(typeof(Settings).Assembly.GetType(name.Contains(".") ? name : "Velvibex.Picturethrill." + name), true);
         }
 
         static IImageProvider Provider(string name)
@@ -50,8 +50,18 @@ namespace Picturethrill.Tests
                 Assert.Equal("http://epod.usra.edu/.a/d.jpg", Provider("EarthScienceImageProvider").ImageUrls.Single());
                 Assert.Equal("http://images.example/e-large.jpg", new NationalGeographicImageProvider().ImageUrls.Single());
                 Assert.Equal("http://upload.example/Sample.jpg", Provider("WikipediaImageProvider").ImageUrls.Single());
-                Assert.Equal(string.Empty, Provider("NatureImageProvider").ImageUrls.Single());
+                var nature = Provider("NatureImageProvider");
+                Assert.Equal(string.Empty, nature.ImageUrls.Single());
                 Assert.Contains("(404) Not Found", web.Errors());
+                var olderEarthScience = (Ralvalin.Picturethrill.IImageProvider)New("Ralvalin.Picturethrill.EarthScienceImageProvider");
+                web.Put("http://epod.usra.edu/index.html", "no picture today");
+                Assert.Equal(string.Empty, olderEarthScience.ImageUrls.Single());
+
+                // A lookup that found no address is made again on the next read.
+                web.Put("http://www.naturepicoftheday.com/index.html", "<a href=/pictures/f.jpg>(full)</a>");
+                Assert.Equal("http://www.naturepicoftheday.com/pictures/f.jpg", nature.ImageUrls.Single());
+                web.Put("http://epod.usra.edu/index.html", "<a class=\"photo\" href=\"http://epod.usra.edu/.a/d.jpg\">");
+                Assert.Equal("http://epod.usra.edu/.a/d.jpg", olderEarthScience.ImageUrls.Single());
 
                 web.Put(NationalGeographicUrl, "<div class=\"primary_photo\">\n<a href=\"/next\">\n<img src=\"http://images.example/e.jpg\">");
                 Assert.Equal("http://images.example/e.jpg", new NationalGeographicImageProvider().ImageUrls.Single());

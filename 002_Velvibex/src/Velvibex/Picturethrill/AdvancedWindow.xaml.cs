@@ -142,13 +142,20 @@ namespace Velvibex.Picturethrill
 			using (Log.Group ())
 			{
 				// The folder is created first so the shell has a directory to open even when
-				// nothing has been saved there yet.
-				if (!System.IO.Directory.Exists(this.imageDirectoryTextBox.Text))
+				// nothing has been saved there yet. An empty or invalid path is logged.
+				try
 				{
-					System.IO.Directory.CreateDirectory(this.imageDirectoryTextBox.Text);
-				}
+					if (!System.IO.Directory.Exists(this.imageDirectoryTextBox.Text))
+					{
+						System.IO.Directory.CreateDirectory(this.imageDirectoryTextBox.Text);
+					}
 
-				Process.Start(this.imageDirectoryTextBox.Text);
+					Process.Start(this.imageDirectoryTextBox.Text);
+				}
+				catch (System.Exception ex)
+				{
+					Log.Error(ex);
+				}
 			}
 		}
 

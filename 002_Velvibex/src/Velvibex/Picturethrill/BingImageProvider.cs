@@ -17,9 +17,11 @@ namespace Velvibex.Picturethrill
         {
             get
             {
-                if (imageUrls.Count == 0)
+                if (imageUrls.Count == 0 || string.IsNullOrEmpty(imageUrls[0]))
                 {
-                    foreach (string url in bingUrls) { imageUrls.Add(HtmlUtilities.GetImageUrl(url, new Regex(@"g_img\=\{url\:\'([^\']+)\'"))); }
+                    var urls = new List<string>();
+                    foreach (string url in bingUrls) { urls.Add(HtmlUtilities.GetImageUrl(url, new Regex(@"g_img\=\{url\:\'([^\']+)\'"))); }
+                    imageUrls = urls;
                 }
 
                 return imageUrls;

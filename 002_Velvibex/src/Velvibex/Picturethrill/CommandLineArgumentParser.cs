@@ -29,6 +29,11 @@ namespace Velvibex.Picturethrill
 					{
 						if (flag.extraDataPresent)
 						{
+							if (i + 1 >= args.Count)
+							{
+								break;
+							}
+
 							i++;
 							flag.data = args[i];
 							if (flag.ActionT != null)

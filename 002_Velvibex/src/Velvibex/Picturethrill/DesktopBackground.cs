@@ -104,8 +104,11 @@ namespace Velvibex.Picturethrill
                 {
                     if (!File.Exists(bmpFileName))
                     {
-                        System.Drawing.Image image = System.Drawing.Image.FromFile(fileName);
-                        image.Save(bmpFileName, ImageFormat.Bmp);
+                        using (System.Drawing.Image image = System.Drawing.Image.FromFile(fileName))
+                        {
+                            image.Save(bmpFileName, ImageFormat.Bmp);
+                        }
+
                         Log.Comment(@"Bmp saved: " + bmpFileName);
                     }
                     else

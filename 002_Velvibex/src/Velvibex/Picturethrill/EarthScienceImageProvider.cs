@@ -1,7 +1,7 @@
 /*
  * Image provider that takes a front-page link pointing back to the same site under a path segment
  * of a dot and one word character. The result is kept as its single image address after the first
- * access, or an empty string when nothing matches.
+ * access, or an empty string when nothing matches, which the next access looks up again.
  */
 namespace Velvibex.Picturethrill
 {
@@ -20,12 +20,12 @@ namespace Velvibex.Picturethrill
 		#region IImageProvider Members
 
 		public IList<string> ImageUrls {get {
-			if (this.imageUrls.Count == 0)
+			if (this.imageUrls.Count == 0 || string.IsNullOrEmpty(this.imageUrls[0]))
 			{
 				// Because .* is greedy and does not cross line breaks, when several such links
 				// share one line the last of them is captured.
 				string url = HtmlUtilities.GetImageUrl (EarthScienceImageProvider.epodUrl, new Regex(@"\<a .*href\=\""(http\:\/\/epod\.usra\.edu\/\.\w\/[^\""]+)\"""));
-				imageUrls.Add (url);
+				imageUrls = new List<string> { url };
 			}
 
 			return this.imageUrls;

@@ -1,6 +1,7 @@
 /*
  * Looks up a process's full command line through WMI by querying Win32_Process for its id. It
- * returns the first row's CommandLine, or an empty string when WMI returns no row.
+ * returns the first row's CommandLine, or an empty string when WMI returns no row or no command
+ * line.
  */
 namespace Velvibex.Picturethrill
 {
@@ -15,7 +16,7 @@ namespace Velvibex.Picturethrill
 			var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_Process WHERE ProcessId=" + processId);
 			foreach (ManagementObject mo in searcher.Get())
 			{
-				return mo["CommandLine"].ToString();
+				return (string)mo["CommandLine"] ?? string.Empty;
 			}
 			
 			return string.Empty;

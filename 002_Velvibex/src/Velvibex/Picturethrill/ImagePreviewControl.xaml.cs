@@ -62,6 +62,9 @@ namespace Velvibex.Picturethrill
                             // thread issue
                             
                             croppedBitmap.Save(stream, ImageFormat.Png);
+                            stream.Position = 0;
+                            croppedBitmap.Dispose();
+                            bitmap.Dispose();
                             this.Dispatcher.Invoke((ThreadStart)delegate
                             {
                                 // Create BitmapImage and set image to previewImage.Source

@@ -82,6 +82,7 @@ namespace Velvibex.Picturethrill
 
                 threadIndentHash[currentThreadId] = threadIndentHash[currentThreadId] - 1;
                 if (threadIndentHash[currentThreadId] < 0) { threadIndentHash[currentThreadId] = 0; }
+                Comment(message);
             }
         }
 

@@ -529,10 +529,11 @@ namespace Velvibex.Picturethrill
                         }
                     }
                 }
-                else
+
+                if (this.sourceImagePreviewControlSelected == null)
                 {
                     //
-                    // Select the first one by default
+                    // Select the first one by default, also when the saved source matches none
                     //
 
                     if (this.supportedWebsitesListBox.Items.Count > 0)
@@ -820,7 +821,7 @@ namespace Velvibex.Picturethrill
                 // Saved: ArchitectureStudent_d1.img
 
                 // Get the extension of the image
-                var ext = Path.GetExtension(imageUrl);
+                var ext = Path.GetExtension(imageUrl.Split('?')[0]);
                 if (string.IsNullOrEmpty(ext))
                 {
                     ext = ".jpg";
@@ -973,7 +974,7 @@ namespace Velvibex.Picturethrill
                     this.imageProviders,
                     imageProvider =>
                     {
-                        var imageUrl = imageProvider.ImageUrls[0];
+                        var imageUrl = imageProvider.ImageUrls.Count > 0 ? imageProvider.ImageUrls[0] : string.Empty;
                         if (string.IsNullOrEmpty(imageUrl))
                         {
                             Log.Comment("Provider " + imageProvider.Name + " has no url. Using Cached.");

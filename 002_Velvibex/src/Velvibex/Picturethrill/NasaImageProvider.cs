@@ -16,9 +16,9 @@ namespace Velvibex.Picturethrill
 		public IList<string> ImageUrls {
 			get {
 				
-				if(imageUrls.Count == 0) {
+				if(imageUrls.Count == 0 || string.IsNullOrEmpty(imageUrls[0])) {
 					// Find the first Image, should only be one image on the page.
-					imageUrls.Add(HtmlUtilities.GetImageUrl(nasaUrl, new Regex("\\<a href\\=\\\"(image[^\\\"]+)\\\"")));
+					imageUrls = new List<string> { HtmlUtilities.GetImageUrl(nasaUrl, new Regex("\\<a href\\=\\\"(image[^\\\"]+)\\\"")) };
 				}
 				return imageUrls;
 			}

@@ -2,7 +2,7 @@
  * Image provider for a photo-of-the-day page that prefers the page's download link and, when that
  * is absent, falls back to the main photo's img source. The fallback downloads the page a second
  * time. The result is looked up once and kept, and if both patterns miss, the list holds one empty
- * string.
+ * string until the next access looks it up again.
  */
 namespace Velvibex.Picturethrill
 {
@@ -20,7 +20,7 @@ namespace Velvibex.Picturethrill
 		{
 			get
 			{
-				if (this.imageUrls.Count == 0)
+				if (this.imageUrls.Count == 0 || string.IsNullOrEmpty(this.imageUrls[0]))
 				{
 					var imgurl = HtmlUtilities.GetImageUrl(NationalGeographicUrl, new Regex(@"<div class=\""download_link\""\>\<a href=\""([^\""]+)"));
 
@@ -31,7 +31,7 @@ namespace Velvibex.Picturethrill
 						imgurl = HtmlUtilities.GetImageUrl (NationalGeographicUrl, new Regex (@"\<div class\=\""primary_photo""[^\<]+\<[^\<]+\<img src=\""([^\""]+)"));
 					}
 
-					imageUrls.Add(imgurl);
+					imageUrls = new List<string> { imgurl };
 				}
 
 				return this.imageUrls;

@@ -1,7 +1,7 @@
 /*
  * Image provider that finds the daily picture by scanning the site's front page for the link
  * labelled (full). The address is fetched on first access and kept in the list for the provider's
- * lifetime. A failed lookup still adds one entry, an empty string, so later accesses do not retry.
+ * lifetime. A failed lookup still gives one entry, an empty string, and the next access retries.
  */
 namespace Velvibex.Picturethrill
 {
@@ -18,9 +18,9 @@ namespace Velvibex.Picturethrill
 		#region IImageProvider Members
 
 		public IList<string> ImageUrls {get{
-			if (this.imageUrls.Count == 0)
+			if (this.imageUrls.Count == 0 || string.IsNullOrEmpty(this.imageUrls[0]))
 			{
-				imageUrls.Add (HtmlUtilities.GetImageUrl (NatureImageProvider.siteUrl, new Regex( @"\<a href\=([^\>]+)\>\(full\)\<\/a\>")));
+				imageUrls = new List<string> { HtmlUtilities.GetImageUrl (NatureImageProvider.siteUrl, new Regex( @"\<a href\=([^\>]+)\>\(full\)\<\/a\>")) };
 			}
 
 			return this.imageUrls;

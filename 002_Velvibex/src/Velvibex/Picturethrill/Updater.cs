@@ -54,7 +54,7 @@ namespace Velvibex.Picturethrill
                     extraArgs = @" -nor -ra """ + m.Groups[1].Value + @"""";
                 }
 
-                Process.Start(FilePath, "-r " + Assembly.GetEntryAssembly().Location + extraArgs);
+                Process.Start(FilePath, "-r \"" + Assembly.GetEntryAssembly().Location + "\"" + extraArgs);
 
                 return true;
             }

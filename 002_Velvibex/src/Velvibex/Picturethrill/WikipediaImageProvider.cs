@@ -20,7 +20,7 @@ namespace Velvibex.Picturethrill
 		#region IImageProvider Members
 
 		public IList<string> ImageUrls {get{
-			if (this.imageUrls.Count == 0)
+			if (this.imageUrls.Count == 0 || string.IsNullOrEmpty(this.imageUrls[0]))
 			{
 				const string wikipediaHost = "http://en.wikipedia.org";
 				const string imgRegexTemplate = @"(/wiki/File:[^""]*)";
@@ -28,8 +28,8 @@ namespace Velvibex.Picturethrill
 				var pageFragment = HtmlUtilities.GetImageUrl(wikipediaUrl, regex, false);
 
 				// If the first lookup finds nothing, pageFragment is empty and this gives just the
-				// host. That page then yields no match, so the stored address becomes the scheme
-				// prefix alone.
+				// host. That page then yields no match, so the stored address stays empty and is
+				// looked up again on the next access.
 				pageFragment = wikipediaHost + pageFragment;
 
 				const string imgPrefix = @"fullMedia"">";
@@ -38,9 +38,12 @@ namespace Velvibex.Picturethrill
 				string imgRegexTemplate2 = @""+imgPrefix+@"<a href=""([^""]*)";
 				regex = new Regex(imgRegexTemplate2);
 				var imageUrl = HtmlUtilities.GetImageUrl(pageFragment, regex, false);
-				imageUrl = @"http:" + imageUrl;
+				if (!string.IsNullOrEmpty(imageUrl))
+				{
+					imageUrl = @"http:" + imageUrl;
+				}
 
-				imageUrls.Add (imageUrl);
+				imageUrls = new List<string> { imageUrl };
 			}
 
 			return this.imageUrls;
