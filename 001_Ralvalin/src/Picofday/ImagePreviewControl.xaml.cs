@@ -7,7 +7,7 @@ using Microsoft.Win32;
 namespace Ralvalin.Picofday
 {
     /// <summary>
-    /// Interaction logic for ImageSiteName.xaml
+    /// Interaction logic for ImagePreviewControl.xaml
     /// </summary>
     public partial class ImagePreviewControl : UserControl
     {

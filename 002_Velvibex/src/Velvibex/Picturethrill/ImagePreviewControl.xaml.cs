@@ -12,7 +12,7 @@ namespace Velvibex.Picturethrill
     using ThreadStart = System.Threading.ThreadStart;//Required for both these namespaces
 
     /// <summary>
-    /// Interaction logic for ImagePreview.xaml
+    /// Interaction logic for ImagePreviewControl.xaml
     /// </summary>
     public partial class ImagePreviewControl : UserControl
     {
