@@ -30,8 +30,8 @@ namespace Ralvalin.Picturethrill
                 Log.Comment("File " + fileName + " doesn't exists");
             }
 
-            var windowsVistaVersion = new Version("6.1");
-            var style = (Style)(Environment.OSVersion.Version < windowsVistaVersion ? Style.Stretched : Style.Filled);
+            var windows7Version = new Version("6.1");
+            var style = Environment.OSVersion.Version < windows7Version ? Style.Stretched : Style.Filled;
 
             using (var key = Registry.CurrentUser.OpenSubKey(DesktopKeyPath, true))
             {

@@ -4,9 +4,7 @@ namespace Ralvalin.Picturethrill
     {
         public static bool InternetConnectionAvailable()
         {
-            int Description = (int)NativeMethods.FLAG_ICC_FORCE_CONNECTION;
-            int ReservedValue = 0;
-            return NativeMethods.InternetCheckConnection("http://www.google.com/", Description, ReservedValue);
+            return NativeMethods.InternetCheckConnection("http://www.google.com/", NativeMethods.FLAG_ICC_FORCE_CONNECTION, 0);
         }
     }
 }

@@ -176,7 +176,7 @@ namespace Velvibex.PicturethrillUpdate
         private bool WaitForProcesses()
         {
             var picturethrillRunning = true;
-            var picturethrillUpdateNotRunning = true;
+            var otherPicturethrillUpdateRunning = true;
             DateTime timeoutTime = DateTime.Now.AddMilliseconds(UpdateTimeout);
             Log.Comment("Sleeping " + this.updateWaitTime + " milliseconds");
             Thread.Sleep(this.updateWaitTime);
@@ -189,10 +189,10 @@ namespace Velvibex.PicturethrillUpdate
 
                 if (Process.GetProcessesByName("PicturethrillUpdate").Length == 1)
                 {
-                    picturethrillUpdateNotRunning = false;
+                    otherPicturethrillUpdateRunning = false;
                 }
 
-                if (!picturethrillRunning && !picturethrillUpdateNotRunning)
+                if (!picturethrillRunning && !otherPicturethrillUpdateRunning)
                 {
                     return true;
                 }
