@@ -257,16 +257,16 @@ namespace Ralvalin.PicOfDay
             
             foreach (StackPanel item in supportedWebsitesListBox.Items)
             {
-                CheckBox supportedWebsites = null;
+                CheckBox checkBox = null;
                 item.Dispatcher.Invoke(new ThreadStart(() =>
                     {
-                        supportedWebsites = (CheckBox)item.Children[0];
+                        checkBox = (CheckBox)item.Children[0];
                     }), null);
 
                 bool isChecked = false;
-                supportedWebsites.Dispatcher.Invoke(new ThreadStart(() =>
+                checkBox.Dispatcher.Invoke(new ThreadStart(() =>
                     {
-                        isChecked = supportedWebsites.IsChecked.Value;
+                        isChecked = checkBox.IsChecked.Value;
                     }), null);
 
                 if (isChecked)
@@ -291,10 +291,9 @@ namespace Ralvalin.PicOfDay
                     if (!string.IsNullOrEmpty(imageUrl))
                     {
                         // Path where to save picture
-                        var directory = directoryPath;
-                        if (!Directory.Exists(directory))
+                        if (!Directory.Exists(directoryPath))
                         {
-                            Directory.CreateDirectory(directory);
+                            Directory.CreateDirectory(directoryPath);
                         }
 
                         string path = string.Empty;
@@ -314,8 +313,7 @@ namespace Ralvalin.PicOfDay
                             pictureNameInUrl = pictureNameInUrl.Replace(c.ToString(), ""); // remove invalid characters for path
                         }
 
-                        var pictureName = pictureNameInUrl;
-                        path = Path.Combine(directory, provider.Name + "_" + pictureName + ext);
+                        path = Path.Combine(directoryPath, provider.Name + "_" + pictureNameInUrl + ext);
 
                         // Check if file already exists. If yes, don't save
                         if (!File.Exists(path))

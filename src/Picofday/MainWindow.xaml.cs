@@ -211,10 +211,9 @@ namespace Ralvalin.Picofday
         }
         string SavePicture(string directoryPath, string imageProviderName, string imageUrl)
         {
-            var outputFolder = directoryPath;
-            if (!Directory.Exists(outputFolder))
+            if (!Directory.Exists(directoryPath))
             {
-                Directory.CreateDirectory(outputFolder);
+                Directory.CreateDirectory(directoryPath);
             }
 
             string outputFilePath = string.Empty;
@@ -231,7 +230,7 @@ namespace Ralvalin.Picofday
                 fileName = fileName.Replace(c.ToString(), "");
             }
 
-            outputFilePath = Path.Combine(outputFolder, imageProviderName + "_" + fileName + extension);
+            outputFilePath = Path.Combine(directoryPath, imageProviderName + "_" + fileName + extension);
 
             if (File.Exists(outputFilePath))
             {
@@ -294,8 +293,7 @@ namespace Ralvalin.Picofday
         {
             foreach (var imageProvider in imageProviders)
             {
-                string url;
-                url = imageProvider.ImageUrls[0];
+                string url = imageProvider.ImageUrls[0];
                 string filePath = string.Empty;
                 try
                 {

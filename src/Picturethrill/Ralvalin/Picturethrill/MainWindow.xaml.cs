@@ -453,14 +453,12 @@ namespace Ralvalin.Picturethrill
     {
       using (Log.Group(MethodBase.GetCurrentMethod().Name))
       {
-        bool updateDesktopBackground = this.advancedWindow.UpdateDesktopBackground;
-        if (updateDesktopBackground)
+        if (this.advancedWindow.UpdateDesktopBackground)
         {
           this.SetWallpaperFromSelected();
         }
 
-        bool saveNewPictures = this.advancedWindow.SaveNewPictures;
-        if (saveNewPictures)
+        if (this.advancedWindow.SaveNewPictures)
         {
           if (this.sourceImagePreviewControlSelected != null)
           {
@@ -472,10 +470,9 @@ namespace Ralvalin.Picturethrill
 
     private string SaveImage(string directoryPath, string imageProviderName, string imageUrl)
     {
-      string destinationDirectory = directoryPath;
-      if (!Directory.Exists(destinationDirectory))
+      if (!Directory.Exists(directoryPath))
       {
-        Directory.CreateDirectory(destinationDirectory);
+        Directory.CreateDirectory(directoryPath);
       }
 
       string destinationFileName = string.Empty;
@@ -496,16 +493,14 @@ namespace Ralvalin.Picturethrill
         fileNameWithoutExtension = fileNameWithoutExtension.Replace(invalidFileNameChar.ToString(), "");
       }
 
-      string cleanedFileNameWithoutExtension = fileNameWithoutExtension;
-
       string prefix = imageProviderName + "_";
 
-      if (cleanedFileNameWithoutExtension.StartsWith(prefix, StringComparison.OrdinalIgnoreCase))
+      if (fileNameWithoutExtension.StartsWith(prefix, StringComparison.OrdinalIgnoreCase))
       {
         prefix = string.Empty;
       }
 
-      destinationFileName = Path.Combine(destinationDirectory, prefix + cleanedFileNameWithoutExtension + fileExtension);
+      destinationFileName = Path.Combine(directoryPath, prefix + fileNameWithoutExtension + fileExtension);
 
       if (File.Exists(destinationFileName))
       {
@@ -590,8 +585,7 @@ namespace Ralvalin.Picturethrill
 
               if (!string.IsNullOrEmpty(imageUrl))
               {
-                var destinationDirectory = Path.Combine(Settings.WallpaperPreviewsPath);
-                string filePath = this.SaveImage(destinationDirectory, imageProvider.Name, imageUrl);
+                string filePath = this.SaveImage(Settings.WallpaperPreviewsPath, imageProvider.Name, imageUrl);
                 if (string.IsNullOrEmpty(filePath))
                 {
                   filePath = this.cacheServiceWrapper.GetCached(imageProvider.Name);

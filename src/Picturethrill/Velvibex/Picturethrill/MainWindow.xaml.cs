@@ -688,20 +688,20 @@ namespace Velvibex.Picturethrill
             {
                 using (Log.Group(MethodBase.GetCurrentMethod().Name))
                 {
-                    var senderCheckBox = sender as ImagePreviewControl;
-                    if (senderCheckBox != null && senderCheckBox.IsChecked)
+                    var senderImagePreviewControl = sender as ImagePreviewControl;
+                    if (senderImagePreviewControl != null && senderImagePreviewControl.IsChecked)
                     {
                         foreach (var item in this.supportedWebsitesListBox.Items)
                         {
                             var imagePreviewControl = (ImagePreviewControl)item;
 
-                            if (!ReferenceEquals(senderCheckBox, imagePreviewControl))
+                            if (!ReferenceEquals(senderImagePreviewControl, imagePreviewControl))
                             {
                                 imagePreviewControl.IsChecked = false;
                             }
                         }
 
-                        this.sourceImagePreviewControlSelected = senderCheckBox;
+                        this.sourceImagePreviewControlSelected = senderImagePreviewControl;
                     }
                 }
             }
@@ -784,16 +784,12 @@ namespace Velvibex.Picturethrill
         {
             using (Log.Group(MethodBase.GetCurrentMethod().Name))
             {
-                var performingDesktopBackgroundUpdates = this.advancedSettings.UpdateDesktopBackground;
-
-                if (performingDesktopBackgroundUpdates)
+                if (this.advancedSettings.UpdateDesktopBackground)
                 {
                     this.SetWallpaper(this.sourceImagePreviewControlSelected.ImageProvider);
                 }
 
-                var performingImageDownloading = this.advancedSettings.SaveNewPictures;
-
-                if (performingImageDownloading)
+                if (this.advancedSettings.SaveNewPictures)
                 {
                     this.DownloadImages(this.sourceImagePreviewControlSelected.ImageProvider, this.advancedSettings.SavedImagesDirectory);
                 }
@@ -804,11 +800,9 @@ namespace Velvibex.Picturethrill
         {
             using (Log.Group(MethodBase.GetCurrentMethod().Name + " " + directoryPath + " " + imageProviderName + " " + imageUrl))
             {
-                var imagesDownloads = directoryPath;
-
-                if (!Directory.Exists(imagesDownloads))
+                if (!Directory.Exists(directoryPath))
                 {
-                    Directory.CreateDirectory(imagesDownloads);
+                    Directory.CreateDirectory(directoryPath);
                 }
 
                 var imageSavedPath = string.Empty;
@@ -841,8 +835,6 @@ namespace Velvibex.Picturethrill
                     providerFileName = providerFileName.Replace(badChar.ToString(), "");
                 }
 
-                var providerFileNameCleaned = providerFileName;
-
                 //
                 // Check if Image Provider's name is at the beginning
                 // of the file name.  
@@ -852,14 +844,14 @@ namespace Velvibex.Picturethrill
                 //
 
                 var imageProviderNameString = imageProviderName + "_";
-                if (providerFileNameCleaned.StartsWith(imageProviderNameString, StringComparison.OrdinalIgnoreCase))
+                if (providerFileName.StartsWith(imageProviderNameString, StringComparison.OrdinalIgnoreCase))
                 {
                     imageProviderNameString = string.Empty;
                 }
 
                 imageSavedPath = Path.Combine(
-                    imagesDownloads,
-                    imageProviderNameString + providerFileNameCleaned + ext);
+                    directoryPath,
+                    imageProviderNameString + providerFileName + ext);
 
                 if (File.Exists(imageSavedPath))
                 {
@@ -879,9 +871,9 @@ namespace Velvibex.Picturethrill
                             }
                         }
 
-                        using (WebClient wcf = new WebClient())
+                        using (WebClient webClient = new WebClient())
                         {
-                            wcf.DownloadFile(downloadImageFromUrl, imageSavedPath);
+                            webClient.DownloadFile(downloadImageFromUrl, imageSavedPath);
                         }
 
                         // Put an entry in the hash specifying this file has been saved and its directory
