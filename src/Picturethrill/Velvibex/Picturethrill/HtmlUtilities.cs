@@ -19,12 +19,12 @@ namespace Velvibex.Picturethrill
 
 		public static string GetImageUrl (string websiteUrl, Regex urlRegex, bool fixRelativeUrls)
 		{
-			WebClient wC = new WebClient ();
+			WebClient webClient = new WebClient ();
 
 			string html = string.Empty;
 			try
 			{
-				html = wC.DownloadString (websiteUrl);
+				html = webClient.DownloadString (websiteUrl);
 			}
 			catch (Exception e)
 			{

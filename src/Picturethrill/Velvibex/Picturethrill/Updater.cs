@@ -39,9 +39,9 @@ namespace Velvibex.Picturethrill
             {
                 WebClient c = new WebClient();
 
-                string FilePath = Path.Combine(Settings.TempPath, Path.GetFileName(url));
+                string filePath = Path.Combine(Settings.TempPath, Path.GetFileName(url));
 
-                c.DownloadFile(url, FilePath);
+                c.DownloadFile(url, filePath);
 
                 string commandLine = ExtensionMethods.GetCommandLine(Process.GetCurrentProcess());
 
@@ -54,7 +54,7 @@ namespace Velvibex.Picturethrill
                     extraArgs = @" -nor -ra """ + m.Groups[1].Value + @"""";
                 }
 
-                Process.Start(FilePath, "-r \"" + Assembly.GetEntryAssembly().Location + "\"" + extraArgs);
+                Process.Start(filePath, "-r \"" + Assembly.GetEntryAssembly().Location + "\"" + extraArgs);
 
                 return true;
             }
@@ -75,24 +75,24 @@ namespace Velvibex.Picturethrill
         {
             WebClient c = new WebClient();
 
-            string FilePath = Path.Combine(Settings.TempPath, Path.GetFileName(LatestVersionPath));
+            string filePath = Path.Combine(Settings.TempPath, Path.GetFileName(LatestVersionPath));
 
-            c.DownloadFile(LatestVersionPath, FilePath);
+            c.DownloadFile(LatestVersionPath, filePath);
 
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
 
-            doc.Load(FilePath);
+            doc.Load(filePath);
 
-            XmlNode node = doc.SelectSingleNode("Application/Latest/Version");
+            XmlNode versionNode = doc.SelectSingleNode("Application/Latest/Version");
 
-            string version = node.InnerText;
+            string version = versionNode.InnerText;
 
             Version = Version.Parse(version);
 
-            XmlNode Node2 = doc.SelectSingleNode("Application/Latest/Url");
+            XmlNode urlNode = doc.SelectSingleNode("Application/Latest/Url");
 
-            Url = Node2.InnerText;
+            Url = urlNode.InnerText;
         }
 
         public Version Version { get; set; }

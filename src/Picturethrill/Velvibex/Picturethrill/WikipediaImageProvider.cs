@@ -35,8 +35,8 @@ namespace Velvibex.Picturethrill
 				const string imgPrefix = @"fullMedia"">";
 				// The pattern is fullMedia"><a href=" followed by a capture that runs up to the
 				// next double quote.
-				string imgRegexTemplate2 = @""+imgPrefix+@"<a href=""([^""]*)";
-				regex = new Regex(imgRegexTemplate2);
+				string fullMediaRegexTemplate = imgPrefix + @"<a href=""([^""]*)";
+				regex = new Regex(fullMediaRegexTemplate);
 				var imageUrl = HtmlUtilities.GetImageUrl(pageFragment, regex, false);
 				if (!string.IsNullOrEmpty(imageUrl))
 				{
