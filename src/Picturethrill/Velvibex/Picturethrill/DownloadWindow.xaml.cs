@@ -12,7 +12,7 @@ namespace Velvibex.Picturethrill
   {
     public DownloadWindow()
     {
-      // Builds progressBar1 from the markup, so it must run before that field is used.
+      // Builds downloadProgressBar from the markup, so it must run before that field is used.
       InitializeComponent();
     }
   }
